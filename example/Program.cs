@@ -105,7 +105,7 @@ internal static class Program
         MeshFilter[] shapes = marks.GetComponentsInChildren<MeshFilter>(false);
         int lines = shapes.Count(m => m.sharedMesh.name.EndsWith("Line")), arrows = shapes.Length - lines;
         string at = string.Join(", ", shapes.Select(m => (m.transform.localPosition.x / full).ToString("0.00")).Distinct());
-        float front = Mathf.Abs(Vector3.Dot(bar.position - marks.position, marks.forward));
+        float front = Vector3.Distance(bar.position + bar.right * full / 2, marks.TransformPoint(new Vector3(full / 2, 0, 0)));
         Console.WriteLine(line + $" | marks {lines} lines, {arrows} arrows at [{at}], {front * 100:0.0} cm in front");
     }
 }
