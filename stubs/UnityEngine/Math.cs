@@ -51,7 +51,7 @@ namespace UnityEngine
 
         private static Quaternion AngleAxis(float degrees, Vector3 axis)
         {
-            float half = degrees * Mathf.Deg2Rad / 2, s = (float) Math.Sin(half);
+            float half = degrees * (float) Math.PI / 360, s = (float) Math.Sin(half);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float) Math.Cos(half));
         }
 
@@ -99,7 +99,6 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float Deg2Rad = (float) Math.PI / 180;
         public static float Abs(float v) => Math.Abs(v);
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);

@@ -74,7 +74,7 @@ namespace UnityEngine
         public int layer { get; set; }
         public Transform transform { get; internal set; }
         public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) { activeSelf = value; }
 
         public T AddComponent<T>() where T : Component, new()
@@ -111,7 +111,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour
@@ -209,19 +208,14 @@ namespace UnityEngine
             foreach (MonoBehaviour b in all) if (Runs(b)) Call(b, "LateUpdate");
         }
 
-        private static bool Runs(MonoBehaviour b) => b != null && b.enabled && b.gameObject.activeInHierarchy;
+        private static bool Runs(MonoBehaviour b) => b != null && b.gameObject.activeInHierarchy;
 
         // calls a behaviour's message method by reflection; what it throws is written out
         internal static void Call(object target, string method)
         {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m == null) continue;
-                try { m.Invoke(target, null); }
-                catch (TargetInvocationException ex) { Console.WriteLine(ex.InnerException.GetType().Name + ": " + ex.InnerException.Message); }
-                return;
-            }
+            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            try { m?.Invoke(target, null); }
+            catch (TargetInvocationException ex) { Console.WriteLine(ex.InnerException.GetType().Name + ": " + ex.InnerException.Message); }
         }
     }
 }

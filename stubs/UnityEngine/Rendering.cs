@@ -25,15 +25,14 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector3[] vertices { get; set; }
         public Vector2[] uv { get; set; }
         public Color32[] colors32 { get; set; }
         public int[] triangles { get; set; }
-        public Bounds bounds { get; private set; }
+        internal Bounds bounds { get; private set; }
 
         public void RecalculateBounds()
         {
-            if (vertices.Length == 0) { bounds = default; return; }
             Vector3 min = vertices.Aggregate(Vector3.Min), max = vertices.Aggregate(Vector3.Max);
             bounds = new Bounds((min + max) / 2, max - min);
         }
@@ -104,7 +103,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => Object.Live.OfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy);
+        public static Camera main => Object.Live.OfType<Camera>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
     }
 
     public class AnimationCurve

@@ -1,6 +1,5 @@
 // Stand-in for TextMeshPro, the engine's text package: world-space text with a font asset.
 // Nothing is drawn; ForceMeshUpdate measures the text from its length and font size.
-using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace TMPro
@@ -61,8 +60,7 @@ namespace TMPro
         // about half an em wide a character and one em high a line
         public void ForceMeshUpdate()
         {
-            string plain = richText ? Regex.Replace(text, "<[^>]*>", "") : text;
-            textBounds = new Bounds(Vector3.zero, new Vector3(plain.Length * fontSize / 2, plain.Length > 0 ? fontSize : 0, 0));
+            textBounds = new Bounds(Vector3.zero, new Vector3(text.Length * fontSize / 2, text.Length > 0 ? fontSize : 0, 0));
         }
     }
 }
