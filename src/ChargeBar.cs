@@ -1,8 +1,6 @@
 using System;
 using HarmonyLib;
 using UnityEngine;
-using TMPro;
-using UnityEngine.UI;
 
 namespace TruckEnergyInShop
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
-using UnityEngine;
-using TMPro;
-using UnityEngine.UI;
 
 namespace TruckEnergyInShop
 {

@@ -13,14 +13,6 @@ namespace UnityEngine.Rendering
     public enum CompareFunction { LessEqual = 4 }
 }
 
-namespace UnityEngine.UI
-{
-    // placeholder: the plug-in imports the namespace but uses none of its types
-    internal class Graphic
-    {
-    }
-}
-
 namespace UnityEngine
 {
     public class Mesh : Object
