@@ -211,7 +211,7 @@ namespace TruckEnergyInShop
                         float aw = ArrowWidth * _segment * s;
                         float ah = ArrowHeight * _segment * s;
                         // the triangles sit just above and below the bar, pointing at it
-                        float tip = 0.9f * _height + ah / 2;
+                        float tip = ArrowTip * _height + ah / 2;
                         Add(Triangle(), mat, new Vector3(z, tip, 0), new Vector3(aw, ah, 1));
                         // The negative Y scale mirrors the triangle so its tip points up at the
                         // bar from below.
@@ -486,9 +486,9 @@ namespace TruckEnergyInShop
             // height of 12, t = 0.0675 / 12 = 0.005625.
             float t = TextHeight * _height * (Mathf.Clamp(_textSize, 50, 200) / 100f) * _fontScale / _textRawHeight;
             _text.transform.localScale = new Vector3(t, t, t);
-            // Above the arrows, the base sits on their flat upper edge, 0.9 * _height + ah.
+            // Above the arrows, the base sits on their flat upper edge, ArrowTip * _height + ah.
             // Without arrows it sits at the arrow tip height.
-            float tip = HasArrows ? 0.9f * _height + ArrowHeight * _segment * MarkScale : 0.9f * _height;
+            float tip = HasArrows ? ArrowTip * _height + ArrowHeight * _segment * MarkScale : ArrowTip * _height;
             _text.transform.localPosition = new Vector3(_length / 2, tip + TextGap * _height, 0);
         }
 
