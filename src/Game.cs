@@ -9,8 +9,8 @@ namespace TruckEnergyInShop
 
     internal static class Game
     {
-        private const System.Reflection.BindingFlags AllInst = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-        private const System.Reflection.BindingFlags AllStatic = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+        private const BindingFlags AllInst = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        private const BindingFlags AllStatic = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
 
         /// <summary>
         /// Key of the run's charge in StatsManager.runStats.
@@ -85,11 +85,11 @@ namespace TruckEnergyInShop
             if (StationChargeTotal == null)
                 Plugin.Log.LogWarning("ChargingStation.chargeTotal not found (game update?) - nothing is shown outside the shop.");
             
-            MethodInfo sti = AccessTools.Method(semifunc, "StatGetItemsPurchased", new[] { typeof(string) });
+            MethodInfo statGetItemsPurchased = AccessTools.Method(semifunc, "StatGetItemsPurchased", new[] { typeof(string) });
             // A delegate is built only for a static method returning int. Any other shape leaves
             // the crystal count unknown.
-            if (sti != null && sti.IsStatic && sti.ReturnType == typeof(int))
-                try { _itemsPurchased = (Func<string, int>) Delegate.CreateDelegate(typeof(Func<string, int>), sti); }
+            if (statGetItemsPurchased != null && statGetItemsPurchased.IsStatic && statGetItemsPurchased.ReturnType == typeof(int))
+                try { _itemsPurchased = (Func<string, int>) Delegate.CreateDelegate(typeof(Func<string, int>), statGetItemsPurchased); }
                 catch { _itemsPurchased = null; }
             
             if (StationEnergyPerCrystal == null || StationMaxCrystals == null || _itemsPurchased == null)
