@@ -301,7 +301,7 @@ namespace TruckEnergyInShop
             {
                 // UI shaders take their depth test from this value. It keeps the marks behind
                 // geometry in front of them, such as the grille.
-                m.SetFloat("unity_GUIZTestMode", (float)UnityEngine.Rendering.CompareFunction.LessEqual);
+                m.SetFloat("unity_GUIZTestMode", (float)CompareFunction.LessEqual);
             }
         }
 
@@ -558,11 +558,11 @@ namespace TruckEnergyInShop
             {
                 // The found font is only used for its shader when the TextMeshPro shader cannot be
                 // found by name.
-                TMP_FontAsset t = FindFont();
+                TMP_FontAsset found = FindFont();
                 Shader tmp = Shader.Find("TextMeshPro/Distance Field");
-                if (tmp == null && t != null && t.material != null)
+                if (tmp == null && found != null && found.material != null)
                 {
-                    tmp = t.material.shader;
+                    tmp = found.material.shader;
                 }
                 if (tmp != null)
                 {
@@ -577,7 +577,7 @@ namespace TruckEnergyInShop
         }
 
         // objects made here must survive the unloading of unused assets
-        private static void Keep(UnityEngine.Object o)
+        private static void Keep(Object o)
         {
             if (o != null)
             {
