@@ -39,7 +39,7 @@ namespace UnityEngine
     {
         public virtual Bounds localBounds => default;
         public ShadowCastingMode shadowCastingMode { get; set; }
-        public bool receiveShadows { get; set; } = true;
+        public bool receiveShadows { get; set; }
         public LightProbeUsage lightProbeUsage { get; set; }
         public ReflectionProbeUsage reflectionProbeUsage { get; set; }
     }
@@ -69,14 +69,12 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-
         public Material(Shader shader) { this.shader = shader; }
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public int renderQueue { get; set; } = 2000;
-        public void SetFloat(string name, float value) { _floats[name] = value; }
+        public int renderQueue { get; set; }
+        public void SetFloat(string name, float value) { }
     }
 
     public class Texture2D : Object

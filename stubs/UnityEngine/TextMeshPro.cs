@@ -38,10 +38,10 @@ namespace TMPro
 
         public TMP_FontAsset font { get; set; }
         public FontStyles fontStyle { get; set; }
-        public float fontSize { get; set; } = 36;
+        public float fontSize { get; set; }
         public bool enableAutoSizing { get; set; }
-        public bool richText { get; set; } = true;
-        public Color color { get; set; } = Color.white;
+        public bool richText { get; set; }
+        public Color color { get; set; }
         public TextOverflowModes overflowMode { get; set; }
         public TextAlignmentOptions alignment { get; set; }
         public string text { get; set; } = "";
