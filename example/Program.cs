@@ -31,18 +31,11 @@ internal static class Program
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
         // The run: without --charge it has no charge stat, and the game's Start throws.
-        SemiFunc.Shop = shop;
-        SemiFunc.Host = !client;
-        StatsManager.instance = new StatsManager();
-        if (options.TryGetValue("--charge", out int charge)) StatsManager.instance.runStats["chargingStationChargeTotal"] = charge;
-        StatsManager.instance.itemsPurchased["Item Power Crystal"] = options.GetValueOrDefault("--crystals");
-
-        ChargingStation station = StationScene.Build();
+        int? charge = options.TryGetValue("--charge", out int value) ? value : null;
+        ChargingStation station = StationScene.Build(shop, !client, charge, options.GetValueOrDefault("--crystals"), out ExtractionPoint exit);
         if (options.TryGetValue("--segments", out int segments)) station.chargeSegments = segments;
         if (options.TryGetValue("--energy-per-crystal", out int energy)) station.energyPerCrystal = energy;
         if (options.TryGetValue("--max-crystals", out int max)) station.maxCrystals = max;
-        ExtractionPoint exit = new GameObject("Extraction Point").AddComponent<ExtractionPoint>();
-        exit.isShop = shop;
 
         Settle();
         Print(station);

@@ -41,15 +41,8 @@ public abstract class Run : IDisposable
     // Lays out a station; without a charge the run has no charge stat. Plays three seconds.
     protected void Start(bool shop, int? charge, int crystals = 0, bool host = true, Action<ChargingStation> setup = null)
     {
-        SemiFunc.Shop = shop;
-        SemiFunc.Host = host;
-        StatsManager.instance = new StatsManager();
-        if (charge.HasValue) StatsManager.instance.runStats["chargingStationChargeTotal"] = charge.Value;
-        StatsManager.instance.itemsPurchased["Item Power Crystal"] = crystals;
-        Station = StationScene.Build();
+        Station = StationScene.Build(shop, host, charge, crystals, out Exit);
         setup?.Invoke(Station);
-        Exit = new GameObject("Extraction Point").AddComponent<ExtractionPoint>();
-        Exit.isShop = shop;
         Play(3);
     }
 

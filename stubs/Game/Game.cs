@@ -80,10 +80,17 @@ public class ItemAttributes : MonoBehaviour
 // Not the game's: the scene around a charging station.
 public static class StationScene
 {
-    // A station with its "Charge" bar (a box running from its origin along +X, 1.2 long), a
-    // grille with a mesh collider 3.5 cm in front of the bar and a camera 1.5 m in front of that.
-    public static ChargingStation Build()
+    // The run, and in it a station with its "Charge" bar (a box running from its origin along +X,
+    // 1.2 long), a grille with a mesh collider 3.5 cm in front of the bar, a camera 1.5 m in front
+    // of that, and the extraction point. Without a charge the run has no charge stat.
+    public static ChargingStation Build(bool shop, bool host, int? charge, int crystals, out ExtractionPoint exit)
     {
+        SemiFunc.Shop = shop;
+        SemiFunc.Host = host;
+        StatsManager.instance = new StatsManager();
+        if (charge.HasValue) StatsManager.instance.runStats["chargingStationChargeTotal"] = charge.Value;
+        StatsManager.instance.itemsPurchased["Item Power Crystal"] = crystals;
+
         Mesh box = new Mesh { name = "Box", vertices = new[] { new Vector3(0, -0.5f, -0.5f), new Vector3(1, 0.5f, 0.5f) } };
         box.RecalculateBounds();
         ChargingStation station = new GameObject("Charging Station").AddComponent<ChargingStation>();
@@ -98,6 +105,8 @@ public static class StationScene
         GameObject camera = new GameObject("Main Camera");
         camera.transform.localPosition = new Vector3(0, 1.2f, -1.5f);
         camera.AddComponent<Camera>();
+        exit = new GameObject("Extraction Point").AddComponent<ExtractionPoint>();
+        exit.isShop = shop;
         return station;
     }
 
